@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+
+namespace Energie
+{
+	public class LogoutView : ContentPage
+	{
+		public LogoutView()
+		{
+
+
+		}
+
+
+	}
+
+}

@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+
+namespace Energie
+{
+	public class RefreshView : ContentPage
+	{
+		public RefreshView()
+		{
+
+
+		}
+
+
+	}
+
+}

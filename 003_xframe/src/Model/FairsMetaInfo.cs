@@ -1,0 +1,7 @@
+namespace xframe.Model {
+    public class FairsMetaInfo {
+        public string Token;
+        public string Host;
+        public string Id;
+    }
+}
