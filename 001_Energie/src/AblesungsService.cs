@@ -26,7 +26,7 @@ namespace Energie
 
     public class AblesungsService : EnergieService
     {
-        public AblesungsService(ICredentials credentials)
+        public AblesungsService(xframe.ViewModel.ICredentials credentials)
             : base(credentials)
         { }
 

@@ -15,7 +15,7 @@ namespace Energie
         public static readonly string AUFTRAG_PLAUSIBILISIERT = "AuftragPlausibilisiert";
         public static readonly string WARTEN_AUF_VOLLMACHT = "WartenAufVollmacht";
         public static readonly string VOLLMACHT_ERHALTEN = "VollmachtErhalten";
-        public static readonly string VOLLMACHTSFRISTABGELAUFEN = "ollmachtsfristAbgelaufen";
+        public static readonly string VOLLMACHTSFRISTABGELAUFEN = "VollmachtsfristAbgelaufen";
         public static readonly string AUFTRAGSBESTAETIGUNGERZEUGT = "AuftragsbestaetigungErzeugt";
         public static readonly string KUENDIGUNGALTVERSORGERVERSENDET = "KuendigungAltversorgerVersendet";
         public static readonly string ANTWORTAUFKUENDIGUNGEINGEGANGEN = "AntwortAufKuendigungEingegangen";

@@ -1,6 +1,5 @@
 using System.Net.Http;
 using Energie.Extensions;
-using xframe.Messages;
 
 namespace Energie
 {

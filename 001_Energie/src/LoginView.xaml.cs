@@ -4,7 +4,6 @@ using xframe.Navigation;
 
 namespace Energie {
     [RegisterViewModel(typeof(LoginViewModel))]
-    [XamlFilePath("View/LoginView.xaml")]
     public partial class LoginView : ContentPage {
         /// <summary>
         /// The navigation bar is shown on iOS and Android but hidden on WinPhone.

@@ -89,6 +89,11 @@ namespace Energie
 			return Task.FromResult(false);
 		}
 
+		public bool LoadModelAsync()
+		{
+			return false;
+		}
+
 		#endregion
 
 		#region commands

@@ -66,6 +66,20 @@ namespace Energie
 		}
 		#endregion
 
+		#region methods overriding IViewModel
+
+		public Task<bool> LoadModel()
+		{
+			return Task.FromResult(false);
+		}
+
+		public bool LoadModelAsync()
+		{
+			return false;
+		}
+
+		#endregion
+
 		#region commands
 
 		public ICommand RefreshCommand

@@ -10,7 +10,6 @@ using xframe.Navigation;
 using xframe.View;
 
 namespace Energie {
-    [XamlFilePath("View/MyContract/MyContractConsumptionView.xaml")]
     public partial class MyContractConsumptionView : ContentPageBase {
         /// <summary>
         /// Set on the first OnAppearing, so size changes during initial layout do not rebuild the

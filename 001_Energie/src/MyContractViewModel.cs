@@ -8,7 +8,6 @@ using System.Windows.Input;
 using Plugin.Toasts;
 using Xamarin.Forms;
 using xframe;
-using xframe.Views;
 using Energie.Extensions;
 using xframe.ViewModel;
 using Energie.Model;

@@ -3,7 +3,6 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using xframe.Controls;
-using xFrame.Data;
 using Energie.Extensions;
 using Energie.Model;
 using xframe.View;

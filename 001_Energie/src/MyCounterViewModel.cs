@@ -236,7 +236,7 @@ namespace Energie
             using (var ablesungsService = new AblesungsService(App.Credentials))
             {
                 var result = await ablesungsService.UebermittleAblesung(ablesungen);
-                return true;
+                return result;
             }
         }
 

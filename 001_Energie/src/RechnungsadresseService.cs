@@ -6,15 +6,13 @@ using Energie.Extensions;
 using Energie.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using xframe.Extensions;
-using xframe.Messages;
 using xframe;
 
 namespace Energie
 {
     public class RechnungsadresseService : EnergieService
     {
-        public RechnungsadresseService(ICredentials credentials) : base(credentials)
+        public RechnungsadresseService(xframe.ViewModel.ICredentials credentials) : base(credentials)
         {
 
         }

@@ -1,20 +1,13 @@
 using Xamarin.Forms;
-using Xamarin.Forms.CustomAttributes;
 using Xamarin.Forms.Xaml;
 using xframe;
-using xframe.Connection;
 using xframe.Navigation;
-using xframe.Popups;
 using xframe.View;
 using xframe.ViewModel;
-using Energie.ViewModel;
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Xamarin.Forms;
-using xframe.Annotations;
-using Energie.API;
 using Energie;
-using Energie.ModelClasses;
 
 namespace Energie
 {

@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using Plugin.Toasts;
 using Xamarin.Forms;
 using xframe;
-using xframe.Views;
-using xframe.Web;
 using xframe.ViewModel;
 
 namespace Energie

@@ -43,7 +43,7 @@ namespace GalraVel
             }
             else {
                 var v = new MainView ();
-                v.BindingContext = new MainViewModel ();
+                v.BindingContext = RootViewModel = new MainViewModel ();
                 MainPage = v;
             }
         }
@@ -56,14 +56,17 @@ namespace GalraVel
 
         protected override void OnStart ()
         {
+            base.OnStart ();
         }
 
         protected override void OnSleep ()
         {
+            base.OnSleep ();
         }
 
         protected override void OnResume ()
         {
+            base.OnResume ();
         }
 
 		public override Assembly SpecificAssembly

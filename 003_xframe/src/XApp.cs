@@ -357,6 +357,10 @@ namespace xframe
 			AppViewModel = new AppViewModel ();
 
 			this.GetLocationUpdates ().DoNotAwait ();
+
+			// The view models ask for an action sheet; the choice, or "Abbrechen", goes to OnCompleted.
+			Xamarin.Forms.MessagingCenter.Subscribe<Xamarin.Forms.Application, ActionSheetMessage> (this, "ShowActionSheet", async (sender, m) =>
+				m.Complete (await MainPage.DisplayActionSheet (m.Title, "Abbrechen", null, m.Buttons.ToArray ())));
 		}
 
 		public int Permissions {

@@ -5,7 +5,6 @@ using xframe;
 using Xamarin.Forms;
 using xframe.ViewModel;
 using Energie.Model;
-using xframe.Messages;
 
 namespace Energie.Model
 {

@@ -1,6 +1,4 @@
-using Energie.API;
 using Xamarin.Forms;
-using Xamarin.Forms.CustomAttributes;
 using Xamarin.Forms.Xaml;
 
 namespace Energie.View
