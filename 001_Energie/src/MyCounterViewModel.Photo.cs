@@ -26,9 +26,10 @@ namespace Energie
                 {
                     return;
                 }
+                using (var source = t.Result.Source)
                 using (var bytes = new MemoryStream())
                 {
-                    t.Result.Source.CopyTo(bytes);
+                    source.CopyTo(bytes);
                     _PhotoBytes = bytes.ToArray();
                 }
                 _ImageCreationDate = DateTime.Now.FromLocalTimeToJavaTicks();
