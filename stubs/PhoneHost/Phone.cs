@@ -84,6 +84,8 @@ namespace PhoneHost
 		public string Start ()
 		{
 			HttpWatch.Init ();
+			// A German phone: numbers and dates in the German format.
+			CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo ("de-DE");
 			Main = new MainLoop (e => Log ("!! Fehler in der App: " + e));
 			Device.PlatformServices = new PlatformServices (Main, Log);
 			Device.SetIdiom (TargetIdiom.Phone);
