@@ -8,9 +8,9 @@ namespace Energie.Extensions
         {
             var javaEpochOffsetTicks = new DateTime(1970, 1, 1).Ticks;
 
-            // Ticks ignore Kind, so local wall-clock time counts as UTC; 10000 ticks per
+            // Local time goes to UTC first, as Java ticks count from 1970 UTC; 10000 ticks per
             // millisecond, truncated: 15000 ticks gives 1.
-            return (dt.Ticks - javaEpochOffsetTicks)/10000;
+            return (dt.ToUniversalTime().Ticks - javaEpochOffsetTicks)/10000;
         }
     }
 }

@@ -335,7 +335,7 @@ namespace Energie.Model
                 }
                 if (schritt == Constants.WARTEN_AUF_VOLLMACHT)
                 {
-                    return "Wir warten Ihre Vollmacht.";
+                    return "Wir warten auf Ihre Vollmacht.";
                 }
                 if (schritt == Constants.VOLLMACHT_ERHALTEN)
                 {
@@ -347,7 +347,7 @@ namespace Energie.Model
                 }
                 if (schritt == Constants.AUFTRAGSBESTAETIGUNGERZEUGT)
                 {
-                    return "Wir betätigen Ihren Auftrag schriftlich.";
+                    return "Wir bestätigen Ihren Auftrag schriftlich.";
                 }
                 if (schritt == Constants.KUENDIGUNGALTVERSORGERVERSENDET)
                 {
