@@ -82,8 +82,7 @@ namespace xframe
 						foreach (var k in slackOd.Keys) {
 							slackDic.Add (k.ToString (), slackOd [k].ToString ());
 						}
-						_Item.Slack = new Model.Slack ();
-						_Item.Slack.Uri = slackDic ["Uri"];
+						_Item.Slack = new Model.Slack { Uri = slackDic ["Uri"] };
 						if (slackDic.ContainsKey ("Channel")) {
 							_Item.Slack.Channel = slackDic ["Channel"];
 						}

@@ -127,7 +127,7 @@ namespace xframe.ViewModel
 				Task<DtoFairs> request = svc.RequestData (lastKnownVersion);
 				request.ContinueWith ((t) =>
 					{
-						Device.BeginInvokeOnMainThread (() =>
+						Device.BeginInvokeOnMainThread (async () =>
 							{
 								var dto = request.Result;
 								if (dto != null)
@@ -136,7 +136,7 @@ namespace xframe.ViewModel
 									{
 										foreach (var fair in dto.Fairs)
 										{
-											var dtoNews = newsSvc.RequestData (fair.Id, lastKnownNewsVersion).Result; 
+											var dtoNews = await newsSvc.RequestData (fair.Id, lastKnownNewsVersion); 
 											if (dtoNews != null)
 											{
 												if (dto.News == null)
