@@ -59,10 +59,12 @@ namespace Tests
 		public void G03_FirstLoginChangesPassword ()
 		{
 			using var phone = Gv.NewPhone ();
-			Assert.Contains ("bitte ändern Sie Ihr Passwort", phone.Login ("100001", "start123"));
+			Assert.Contains ("bitte ändern Sie Ihr Passwort", phone.Login ("100001", "start123", save: true));
 			phone.Run ("fill Neues Passwort = neu123");
 			phone.Run ("fill Passwort wiederholen = neu123");
 			Assert.Contains ("Vorname: „Max“", phone.Run ("tap Passwort ändern"));
+			Assert.Contains ("Vorname: „Max“", phone.Run ("restart"));
+			Assert.DoesNotContain ("Password falsch", phone.Run ("tap Daten aktualisieren"));
 		}
 
 		[Fact]

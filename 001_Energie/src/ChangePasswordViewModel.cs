@@ -79,6 +79,7 @@ namespace Energie
                     var changed = await svc.AktualisierePasswort(Password);
                     if (changed) 
                     {
+                        StateObject.Instance.UserPassword = this.App.Credentials.UserPassword;
                         this.ActivityTitle = "Ihr Passwort wurde geändert.";
 
                         await Task.Delay(1000);

@@ -62,6 +62,19 @@ JObject KundeDto(JObject k)
 	return o;
 }
 
+// A contract with the customer's current billing address and bank account as one line of text each.
+string Zeile(string sep, params JToken[] t) => string.Join(sep, t.Select(x => (string)x).Where(x => !string.IsNullOrWhiteSpace(x)));
+JObject VertragDto(JObject v, JObject k)
+{
+	var (o, dto) = ((JObject)v.DeepClone(), KundeDto(k));
+	if (dto["aktuelleRechnungsadresse"] is JObject r && r["adresse"] is JObject a)
+		o["aktuelleRechnungsadresse"] = Zeile(", ", Zeile(" ", r["firma"], r["anrede"], r["titel"], r["vorname"], r["nachname"]),
+			Zeile(" ", a["postfach"]) is { Length: > 0 } pf ? "Postfach " + pf : Zeile(" ", a["strasse"], (string)a["hausnummer"] + (string)a["zusatz"]), Zeile(" ", a["plz"], a["ort"]));
+	if (dto["aktuelleBankverbindung"] is JObject b)
+		o["aktuelleBankverbindung"] = Zeile(", ", "IBAN " + b["iban"], (b["bank"] as JObject)?["name"], b["kontoinhaber"]);
+	return o;
+}
+
 // A new billing address or bank account: valid from gueltigVon (default now), ends the open ones at that time.
 JArray Neu(JObject k, string liste, JObject e)
 {
@@ -248,7 +261,7 @@ app.MapPost("/anschlussnutzer/aktualisierePasswort", (HttpContext c) =>
 });
 
 app.MapGet("/vertrag/get", (HttpContext c) => Kunde(Q(c, "anschlussnutzerId")) is { } k
-	? Json(Rows("vertraege").Where(v => (string)v["kundennummer"] == (string)k["kundennummer"])) : Results.NotFound());
+	? Json(Rows("vertraege").Where(v => (string)v["kundennummer"] == (string)k["kundennummer"]).Select(v => VertragDto(v, k))) : Results.NotFound());
 app.MapGet("/vertrag/geraete", (HttpContext c) => Vertrag(null, Q(c, "vertragId")) is { } v
 	? Json(Rows("zaehler").Where(z => (string)z["vertragsnummer"] == (string)v["vertragsnummer"])) : Results.NotFound());
 app.MapGet("/vertrag/verbraeuche", (HttpContext c) => Vertrag(null, Q(c, "vertragId")) is { } v ? Json(Verbraeuche(v)) : Results.NotFound());
