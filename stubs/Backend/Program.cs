@@ -62,11 +62,11 @@ JObject KundeDto(JObject k)
 	return o;
 }
 
-// A contract with the customer's current billing address and bank account as one line of text each.
+// A contract with the current billing address and bank account of the customer (as KundeDto) as one line of text each.
 string Zeile(string sep, params JToken[] t) => string.Join(sep, t.Select(x => (string)x).Where(x => !string.IsNullOrWhiteSpace(x)));
-JObject VertragDto(JObject v, JObject k)
+JObject VertragDto(JObject v, JObject dto)
 {
-	var (o, dto) = ((JObject)v.DeepClone(), KundeDto(k));
+	var o = (JObject)v.DeepClone();
 	if (dto["aktuelleRechnungsadresse"] is JObject r && r["adresse"] is JObject a)
 		o["aktuelleRechnungsadresse"] = Zeile(", ", Zeile(" ", r["firma"], r["anrede"], r["titel"], r["vorname"], r["nachname"]),
 			Zeile(" ", a["postfach"]) is { Length: > 0 } pf ? "Postfach " + pf : Zeile(" ", a["strasse"], (string)a["hausnummer"] + (string)a["zusatz"]), Zeile(" ", a["plz"], a["ort"]));
@@ -260,8 +260,8 @@ app.MapPost("/anschlussnutzer/aktualisierePasswort", (HttpContext c) =>
 	return Results.NoContent();
 });
 
-app.MapGet("/vertrag/get", (HttpContext c) => Kunde(Q(c, "anschlussnutzerId")) is { } k
-	? Json(Rows("vertraege").Where(v => (string)v["kundennummer"] == (string)k["kundennummer"]).Select(v => VertragDto(v, k))) : Results.NotFound());
+app.MapGet("/vertrag/get", (HttpContext c) => Kunde(Q(c, "anschlussnutzerId")) is { } k && KundeDto(k) is var dto
+	? Json(Rows("vertraege").Where(v => (string)v["kundennummer"] == (string)k["kundennummer"]).Select(v => VertragDto(v, dto))) : Results.NotFound());
 app.MapGet("/vertrag/geraete", (HttpContext c) => Vertrag(null, Q(c, "vertragId")) is { } v
 	? Json(Rows("zaehler").Where(z => (string)z["vertragsnummer"] == (string)v["vertragsnummer"])) : Results.NotFound());
 app.MapGet("/vertrag/verbraeuche", (HttpContext c) => Vertrag(null, Q(c, "vertragId")) is { } v ? Json(Verbraeuche(v)) : Results.NotFound());
