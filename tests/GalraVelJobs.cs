@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Energie.Model;
 using PhoneHost;
 using xframe;
 using Xunit;
@@ -157,6 +158,10 @@ namespace Tests
 			Assert.Contains ("ca. 9,52 kWh pro Tag (62 Tage)", screen);
 			Assert.Matches (@"Diagramm: Linie [^\n]*=0, [^\n]*=660, [^\n]*=2710\n", screen);
 			Assert.Matches (@"Diagramm: Säulen [^\n]*=660, [^\n]*=570, [^\n]*=590\n", screen);
+			phone.Run ("tap Vertragsdaten");
+			phone.Run ("tap Vertrag wählen");
+			phone.Run ("answer V-2002");
+			Assert.Contains ("02.03.2026\n3.120,500\n0,000 kWh", phone.Run ("tap Verbrauchsübersicht"));
 		}
 
 		[Fact]
@@ -247,6 +252,7 @@ namespace Tests
 			var app = (XApp) phone.App;
 			Assert.Equal ("", app.GetValue ("loginDto"));
 			Assert.Equal ("", app.GetValue ("vertragDto"));
+			Assert.Null (StateObject.Instance.Vertraege);
 			Assert.StartsWith ("== Anmelden ==", phone.Run ("restart"));
 		}
 

@@ -49,6 +49,32 @@ namespace Tests
 		}
 
 		[Fact]
+		public void PasswordWithReservedCharactersSavesAddressAndOpensDocument ()
+		{
+			using var phone = Gv.NewPhone ();
+			phone.Login ("100001", "start123");
+			phone.Run ("fill Neues Passwort = neu&12#3");
+			phone.Run ("fill Passwort wiederholen = neu&12#3");
+			phone.Run ("tap Passwort ändern");
+			phone.Run ("tap Bearbeiten");
+			phone.Run ("fill PLZ = 53113");
+			Assert.Contains ("Ihre Daten wurden geändert.", phone.Run ("tap Speichern"));
+			phone.Run ("tap Dokumente");
+			Assert.Matches (@"Dokument: 2-\d+\.pdf \(\d+ Bytes\)", phone.Run ("tap Abschlagsplan 2026"));
+		}
+
+		[Fact]
+		public void EmptyContractListOpensContractAndMeterPages ()
+		{
+			using var phone = Gv.NewPhone ();
+			phone.Login ();
+			phone.Main.Invoke (() => StateObject.Instance.Vertraege = new System.Collections.Generic.List<VertragsDto> ());
+			var screen = phone.Run ("tap Meine Verträge") + phone.Run ("tap Meine Zähler");
+			Assert.DoesNotContain ("!! Fehler", screen);
+			Assert.Contains ("== Meine Zähler > Zählerdaten ==", screen);
+		}
+
+		[Fact]
 		public void ContactRequestNeedsSubjectAndMessage ()
 		{
 			using var phone = Gv.NewPhone ();
@@ -60,6 +86,13 @@ namespace Tests
 			phone.Run ("answer Sonstiges");
 			phone.Run ("fill Nachricht = ");
 			Assert.Contains ("Bitte füllen Sie alle Felder aus", phone.Run ("tap Senden"));
+			phone.Run ("fill Nachricht = Hallo");
+			Backend.Stop ();
+			var screen = phone.Run ("tap Senden");
+			Backend.Restart ();
+			Assert.Contains ("Toast (Warning): GalraVel: Fehler", screen);
+			Assert.Contains ("Betreff\nSonstiges", screen);
+			Assert.Contains ("Nachricht: „Hallo“", screen);
 		}
 
 		[Fact]

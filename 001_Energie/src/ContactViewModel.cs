@@ -110,6 +110,8 @@ namespace Energie
                         await Toast(ToastNotificationType.Success, 
                                     App.Theme.AppTitle, 
                                     "Wir haben Ihre Anfrage empfangen. Vielen Dank.");
+                        Betreff = string.Empty;
+                        Message = string.Empty;
                     }
                     else
                     {
@@ -117,9 +119,6 @@ namespace Energie
                                     App.Theme.AppTitle, 
                                     "Fehler");
                     }
-
-                    Betreff = string.Empty;
-                    Message = string.Empty;
                 }
 
                 this.IsRefreshing = false;

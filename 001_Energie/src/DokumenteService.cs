@@ -28,7 +28,7 @@ namespace Energie
                 var platformService = DependencyService.Get<IPlatformService>();
 
                 var credentials = Credentials as EnergieCredentials;
-                var url = string.Format("{0}/dokumente/get?id={1}&versorgerId={2}&username={3}&passwort={4}", credentials.Url, int.Parse(document.RemoteFile), credentials.VersorgerId, credentials.UserAccount, credentials.UserPassword);
+                var url = string.Format("{0}/dokumente/get?id={1}&versorgerId={2}&username={3}&passwort={4}", credentials.Url, int.Parse(document.RemoteFile), credentials.VersorgerId, Uri.EscapeDataString(credentials.UserAccount), Uri.EscapeDataString(credentials.UserPassword));
 
                 var client = CreateClient(Credentials, new Uri(url));
                 var request = CreateRequest(Method.GET);

@@ -114,63 +114,71 @@ namespace Energie
 
 			using (var svc = new AnschlussnutzerService(App.Credentials))
             {
-				await svc.Login().ContinueWith(async t =>
-                    {
-                        var anschlussnutzer = t.Result;
-
-                        if (anschlussnutzer != null)
+				try
+				{
+					await svc.Login().ContinueWith(async t =>
                         {
-                            StateObject.Instance.Anschlussnutzer = anschlussnutzer;
-                            StateObject.Instance.UserAccount = App.Credentials.UserAccount;
-                            StateObject.Instance.UserPassword = App.Credentials.UserPassword;
-                            StateObject.Instance.SavePassword = SavePassword;
+                            var anschlussnutzer = t.Result;
 
-							using (var vertragsService = new VertragService(App.Credentials))
+                            if (anschlussnutzer != null)
                             {
-                                // rufe vertrag(e) ab, speicher in liste
-                                var data = await vertragsService.GetVertrag(anschlussnutzer.KundenNummer);
-                                if (!string.IsNullOrEmpty(data))
+                                StateObject.Instance.Anschlussnutzer = anschlussnutzer;
+                                StateObject.Instance.UserAccount = App.Credentials.UserAccount;
+                                StateObject.Instance.UserPassword = App.Credentials.UserPassword;
+                                StateObject.Instance.SavePassword = SavePassword;
+
+								using (var vertragsService = new VertragService(App.Credentials))
                                 {
-                                    List<VertragsDto> vertragsDto = JsonConvert.DeserializeObject<List<VertragsDto>>(data);
-                                    using (var ablesungsService = new AblesungsService(App.Credentials))
+                                    // rufe vertrag(e) ab, speicher in liste
+                                    var data = await vertragsService.GetVertrag(anschlussnutzer.KundenNummer);
+                                    if (!string.IsNullOrEmpty(data))
                                     {
-                                        foreach (var contract in vertragsDto)
+                                        List<VertragsDto> vertragsDto = JsonConvert.DeserializeObject<List<VertragsDto>>(data);
+                                        using (var ablesungsService = new AblesungsService(App.Credentials))
                                         {
-                                            contract.Zaehler = await vertragsService.GetZaehler(contract.vertragsnummer);
-                                            contract.Verbraeuche = await vertragsService.GetVerbraeuche(contract.vertragsnummer);
-                                            contract.Ablesungen = await ablesungsService.GetAblesungen(contract.vertragsnummer);
+                                            foreach (var contract in vertragsDto)
+                                            {
+                                                contract.Zaehler = await vertragsService.GetZaehler(contract.vertragsnummer);
+                                                contract.Verbraeuche = await vertragsService.GetVerbraeuche(contract.vertragsnummer);
+                                                contract.Ablesungen = await ablesungsService.GetAblesungen(contract.vertragsnummer);
+                                            }
                                         }
+                                        StateObject.Instance.Vertraege = vertragsDto;
                                     }
-                                    StateObject.Instance.Vertraege = vertragsDto;
                                 }
                             }
-                        }
 
-                        Device.BeginInvokeOnMainThread(async () =>
-			                  	   {
-				 						if (anschlussnutzer != null)
-				                        {
-											ActivityTitle = "Erfolgreich angemeldet";
-				                            await Task.Delay(1000);
+                            Device.BeginInvokeOnMainThread(async () =>
+				                  	   {
+					 						if (anschlussnutzer != null)
+					                        {
+												ActivityTitle = "Erfolgreich angemeldet";
+					                            await Task.Delay(1000);
 
-				                            IsRefreshing = false;
+					                            IsRefreshing = false;
 
-											if (!anschlussnutzer.PasswortGeaendert.HasValue)
-				                            {
-												App.MainPage = new NavigationPage(new ChangePasswordView { BindingContext = new ChangePasswordViewModel() });
-                                            } else {
-												App.MainPage = new MainView {
-                                                    BindingContext = new MainViewModel()
-                                                };
-                                            }
-				                        }
-				                        else
-				                        {
-											await Toast(Plugin.Toasts.ToastNotificationType.Error, App.Theme.AppTitle, "Kundennummer oder Password falsch");
-				                            IsRefreshing = false;
-				                        }
-			                  	   });
-                    });
+												if (!anschlussnutzer.PasswortGeaendert.HasValue)
+					                            {
+													App.MainPage = new NavigationPage(new ChangePasswordView { BindingContext = new ChangePasswordViewModel() });
+                                                } else {
+													App.MainPage = new MainView {
+                                                        BindingContext = new MainViewModel()
+                                                    };
+                                                }
+					                        }
+					                        else
+					                        {
+												await Toast(Plugin.Toasts.ToastNotificationType.Error, App.Theme.AppTitle, "Kundennummer oder Password falsch");
+					                            IsRefreshing = false;
+					                        }
+				                  	   });
+                        }).Unwrap();
+				}
+				catch (Exception)
+				{
+					IsRefreshing = false;
+					await Toast(Plugin.Toasts.ToastNotificationType.Error, App.Theme.AppTitle, "Leider konnten wir Ihre Daten nicht laden.");
+				}
             }
         }
 		#endregion

@@ -121,49 +121,57 @@ namespace Energie
                 SelectedViewModel.IsRefreshing = true;
                 using (var svc = new AnschlussnutzerService(App.Credentials))
                 {
-                    await svc.Login().ContinueWith(async t =>
+                    try
                     {
-                        var anschlussnutzer = t.Result;
-                        
-                        if (anschlussnutzer != null)
+                        await svc.Login().ContinueWith(async t =>
                         {
-                            using (var vertragsService = new VertragService(App.Credentials))
+                            var anschlussnutzer = t.Result;
+                            
+                            if (anschlussnutzer != null)
                             {
-                                // rufe vertrag(e) ab, speicher in liste
-                                var data = await vertragsService.GetVertrag(anschlussnutzer.KundenNummer);
-                                if (!string.IsNullOrEmpty(data))
+                                using (var vertragsService = new VertragService(App.Credentials))
                                 {
-                                    List<VertragsDto> vertragsDto = JsonConvert.DeserializeObject<List<VertragsDto>>(data);
-                                    using (var ablesungsService = new AblesungsService(App.Credentials))
+                                    // rufe vertrag(e) ab, speicher in liste
+                                    var data = await vertragsService.GetVertrag(anschlussnutzer.KundenNummer);
+                                    if (!string.IsNullOrEmpty(data))
                                     {
-                                        foreach (var contract in vertragsDto)
+                                        List<VertragsDto> vertragsDto = JsonConvert.DeserializeObject<List<VertragsDto>>(data);
+                                        using (var ablesungsService = new AblesungsService(App.Credentials))
                                         {
-                                            contract.Zaehler = await vertragsService.GetZaehler(contract.vertragsnummer);
-                                            contract.Verbraeuche = await vertragsService.GetVerbraeuche(contract.vertragsnummer);
-                                            contract.Ablesungen = await ablesungsService.GetAblesungen(contract.vertragsnummer);
+                                            foreach (var contract in vertragsDto)
+                                            {
+                                                contract.Zaehler = await vertragsService.GetZaehler(contract.vertragsnummer);
+                                                contract.Verbraeuche = await vertragsService.GetVerbraeuche(contract.vertragsnummer);
+                                                contract.Ablesungen = await ablesungsService.GetAblesungen(contract.vertragsnummer);
+                                            }
                                         }
+                                        StateObject.Instance.Vertraege = vertragsDto;
                                     }
-                                    StateObject.Instance.Vertraege = vertragsDto;
                                 }
                             }
-                        }
 
-						Device.BeginInvokeOnMainThread(async () =>
-						{
-							if (anschlussnutzer != null)
+							Device.BeginInvokeOnMainThread(async () =>
 							{
-                                SelectedViewModel.ActivityTitle = "Erfolgreich aktualisiert";
-                                await Task.Delay(1000);
+								if (anschlussnutzer != null)
+								{
+                                    SelectedViewModel.ActivityTitle = "Erfolgreich aktualisiert";
+                                    await Task.Delay(1000);
 
-                                SelectedViewModel.IsRefreshing = false;
-							}
-							else
-							{
-                                await Toast(Plugin.Toasts.ToastNotificationType.Error, App.Theme.AppTitle, "Kundennummer oder Password falsch");
-                                SelectedViewModel.IsRefreshing = false;
-							}
-						});
-                    });
+                                    SelectedViewModel.IsRefreshing = false;
+								}
+								else
+								{
+                                    await Toast(Plugin.Toasts.ToastNotificationType.Error, App.Theme.AppTitle, "Kundennummer oder Password falsch");
+                                    SelectedViewModel.IsRefreshing = false;
+								}
+							});
+                        }).Unwrap();
+                    }
+                    catch (Exception)
+                    {
+                        SelectedViewModel.IsRefreshing = false;
+                        await Toast(Plugin.Toasts.ToastNotificationType.Error, App.Theme.AppTitle, "Leider konnten wir Ihre Daten nicht laden.");
+                    }
                 }
             }
 		}

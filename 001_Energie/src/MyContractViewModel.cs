@@ -27,7 +27,7 @@ namespace Energie
         {
             Contracts = new List<VertragsDto>();
             Contracts = StateObject.Instance.Vertraege;
-            if (Contracts != null)
+            if (SelectedContract != null)
             {
                 VertragsSchritte = new ObservableCollection<VertragsSchrittDto>(SelectedContract.vertragsschritte.Where(s => !string.IsNullOrEmpty(s.StatusSchritt)).OrderByDescending(s => s.zeitpunkt));
             }
@@ -64,6 +64,8 @@ namespace Energie
             set
             {
                 _SelectedContract = value;
+                _AnfangsStand = double.MinValue;
+                _AnfangsTag = long.MinValue;
                 VertragsSchritte = new ObservableCollection<VertragsSchrittDto>(_SelectedContract.vertragsschritte.Where(s => !string.IsNullOrEmpty(s.StatusSchritt)).OrderByDescending(s => s.zeitpunkt));
                 OnPropertyChanged("SelectedContract");
             }

@@ -26,7 +26,7 @@ namespace Energie
             base.OnAppearing();
 
             // On Android, reset the refresh flag whenever the page reappears; skipped if
-            // BindingContext isn't a MyContractViewModel.
+            // BindingContext isn't a MyCounterViewModel.
             if (Device.OS == TargetPlatform.Android && ViewModel != null)
             {
                 ViewModel.IsRefreshing = false;
@@ -36,6 +36,6 @@ namespace Energie
             Device.OnPlatform(Android: () => xZaehlerstand.Focus(), iOS: () => xZaehlerstand.Focus());
         }
 
-        MyContractViewModel ViewModel => BindingContext as MyContractViewModel;
+        MyCounterViewModel ViewModel => BindingContext as MyCounterViewModel;
     }
 }

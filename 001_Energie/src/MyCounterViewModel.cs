@@ -40,7 +40,7 @@ namespace Energie
             Contracts = StateObject.Instance.Vertraege;
 
             Title = "Vertrag";
-            if (Contracts != null)
+            if (SelectedContract != null)
             {
                 Counter = SelectedContract.Zaehler;
                 Title += $" {SelectedContract.id}";

@@ -27,7 +27,7 @@ namespace Energie
             try
             {
                 var credentials = Credentials as EnergieCredentials;
-                var url = string.Format("{0}/rechnungsadresse/aktualisiereRechnungsadresse?versorgerId={1}&username={2}&passwort={3}", credentials.Url, credentials.VersorgerId, credentials.UserAccount, credentials.UserPassword);
+                var url = string.Format("{0}/rechnungsadresse/aktualisiereRechnungsadresse?versorgerId={1}&username={2}&passwort={3}", credentials.Url, credentials.VersorgerId, Uri.EscapeDataString(credentials.UserAccount), Uri.EscapeDataString(credentials.UserPassword));
 
                 var client = CreateClient(Credentials, new Uri(url));
                 var request = CreateRequest(RestSharp.Portable.Method.POST);

@@ -182,6 +182,8 @@ namespace Energie.Model
 		{
 			app.SaveKeyValuePair(Constants.ANSCHLUSSNUTZER_DTO, null);
 			app.SaveKeyValuePair(Constants.VERTRAG_DTO, null);
+			_Anschlussnutzer = null;
+			_Vertraege = null;
 		}
 
 		xframe.XApp app
