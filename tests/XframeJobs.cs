@@ -198,6 +198,11 @@ namespace Tests
 			f.Phone.Run ("position 51.5 7.5");
 			Assert.Equal (new[] { 51.5 }, heard);
 			Assert.Equal (7.5, f.App.LastGeoPosition.Longitude);
+			f.Phone.Run ("sleep");
+			f.Phone.Run ("resume");
+			heard.Clear ();
+			f.Phone.Run ("position 52 8");
+			Assert.Equal (new[] { 52.0 }, heard);
 		}
 
 		[Fact]
@@ -220,7 +225,10 @@ namespace Tests
 			var image = new ListItemImage { Uri = fair.Map.LocalFile };
 			Assert.Null (image.Source);
 			File.WriteAllBytes (fair.Map.LocalFullFilename, new byte[] { 1 });
-			Assert.NotNull (image.Source);
+			var source = (StreamImageSource) image.Source;
+			for (var i = 0; i < 2; i++)
+				using (var stream = source.Stream (default).Result)
+					Assert.Equal (1, stream.ReadByte ());
 			var map = new CustomMap ();
 			map.MoveToRegion (50.9, 6.9, 15);
 			Assert.Equal ((new Point (50.9, 6.9), 15.0, 360 / 32768.0), (map.MapCenter, map.Zoomlevel, map.VisibleRegion.LatitudeDegrees));

@@ -116,15 +116,16 @@ namespace Tests
 		[InlineData ("2027-04-13 10:00", "2027-04-15 18:00", "13. - 15. April 2027", "13. - 15. April 2027")]
 		[InlineData ("2027-03-30 10:00", "2027-04-02 18:00", "30. März 2027 - 02. April 2027", "30. März 2027 - 02. April 2027")]
 		[InlineData ("2026-12-30 10:00", "2027-01-02 18:00", "30. Dezember 2026, - 02. Januar 2027", "30. Dezember 2026, - 02. Januar 2027")]
-		[InlineData ("2027-04-13 10:00", null, null, "13. April 2027, 10:00")]
+		[InlineData ("2027-04-13 10:00", null, "13. April 2027", "13. April 2027, 10:00")]
 		public void DatesOfEventsAndFairs (string from, string to, string date, string dateTime)
 		{
 			CultureInfo.CurrentCulture = new CultureInfo ("de-DE");
 			int S (string local) => local == null ? 0 : (int) new DateTimeOffset (DateTime.Parse (local, CultureInfo.InvariantCulture)).ToUnixTimeSeconds ();
 			var e = new Event { DateFrom = S (from), DateTo = S (to) };
 			Assert.Equal (dateTime, e.FormattedDateTime);
-			if (date != null)
-				Assert.Equal ((date, date), (e.FormattedDate, new Fair { Date = S (from), DateTo = S (to) }.FormattedDate));
+			Assert.Equal (date, e.FormattedDate);
+			if (to != null)
+				Assert.Equal (date, new Fair { Date = S (from), DateTo = S (to) }.FormattedDate);
 		}
 
 		[Fact]

@@ -123,8 +123,7 @@ namespace xframe
 
 			// stop the geolocator
 			if (this._geolocator != null) {
-				// The _geolocator field is not cleared here, so the Geolocator getter will not
-				// call StartListening again on a later access.
+				// The _geolocator field is kept, so OnResume starts listening on it again.
 				_geolocator.StopListening ();
 			}
 		}
@@ -133,6 +132,9 @@ namespace xframe
 		{
 			base.OnResume ();
 			this.AppViewModel.LoadModel ();
+			if (this._geolocator != null) {
+				_geolocator.StartListening (1000, 10);
+			}
 		}
 		public virtual System.Reflection.Assembly SpecificAssembly{ get; private set; }
 
@@ -165,17 +167,16 @@ namespace xframe
 			}
 
 			this._cancelSource = new System.Threading.CancellationTokenSource ();
-			// Every outcome, whether fault, cancel or success, sends "PositionChanged". Fault and
-			// cancel both report latitude 0 and longitude 0 rather than null, so listeners cannot
-			// tell them apart from a real fix at 0,0.
+			// A fix sends "PositionChanged"; fault and cancel clear the position and send
+			// "PositionError", as the geolocator's own errors do.
 			await this.Geolocator.GetPositionAsync (10000, this._cancelSource.Token, true).ContinueWith (t => 
 				{
 					if (t.IsFaulted) {
-						this.LastGeoPosition = new XLabs.Platform.Services.Geolocation.Position{ Latitude = 0, Longitude = 0 };
-						Xamarin.Forms.MessagingCenter.Send (new Notification(), "PositionChanged");
+						this.LastGeoPosition = null;
+						Xamarin.Forms.MessagingCenter.Send (new Notification(), "PositionError");
 					} else if (t.IsCanceled) {
-						this.LastGeoPosition = new XLabs.Platform.Services.Geolocation.Position{ Latitude = 0, Longitude = 0 };
-						Xamarin.Forms.MessagingCenter.Send (new Notification(), "PositionChanged");
+						this.LastGeoPosition = null;
+						Xamarin.Forms.MessagingCenter.Send (new Notification(), "PositionError");
 					} else {
 						this.LastGeoPosition = new XLabs.Platform.Services.Geolocation.Position{ Latitude = t.Result.Latitude, Longitude = t.Result.Longitude };
 						Xamarin.Forms.MessagingCenter.Send (new Notification(), "PositionChanged");

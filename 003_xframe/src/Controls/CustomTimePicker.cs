@@ -11,7 +11,7 @@ namespace xframe.Controls
         public static readonly BindableProperty BorderColorProperty =
             BindableProperty.Create(propertyName: "BorderColor",
                                    returnType: typeof(Color),
-                                   declaringType: typeof(CustomDatePicker),
+                                   declaringType: typeof(CustomTimePicker),
                                    defaultValue: Color.Default);
 
         public Color BorderColor

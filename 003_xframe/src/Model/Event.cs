@@ -48,7 +48,8 @@ namespace xframe.Model
         public string FormattedDate {
             get {
                 var from = Convert.ToInt64(DateFrom).ToLocalDateTime();
-                var to = Convert.ToInt64(DateTo).ToLocalDateTime();
+                // A DateTo of 0 means no end, so only the start date is shown.
+                var to = DateTo == 0 ? from : Convert.ToInt64(DateTo).ToLocalDateTime();
 
                 if (from.Day == to.Day && from.Month == to.Month && from.Year == to.Year) {
                     return from.ToString("dd. MMMM yyyy");

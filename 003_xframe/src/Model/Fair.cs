@@ -185,11 +185,10 @@ namespace xframe.Model {
         [Ignore]
         public ImageSource ImageUrl {
             get {
-                // A new cached UriImageSource is built on every read. The path is fixed to app8
-                // and keyed only by Id.
+                // A new cached UriImageSource is built on every read, keyed by IdApp and Id.
                 var data = new UriImageSource {
                     CachingEnabled = true,
-                    Uri = new Uri (string.Format ("http://www.app-backend.example/messe-framework/app8/fairs/{0}.jpg", Id))
+                    Uri = new Uri (string.Format ("http://www.app-backend.example/messe-framework/app{0}/fairs/{1}.jpg", IdApp, Id))
                 };
                 return data;
             }

@@ -30,11 +30,11 @@ namespace xframe.Services {
         /// reporting TotalRead 0, 4096, 8192 and 10000, and the last call carries all 10000 bytes.
         /// </summary>
         public static async Task DownloadAsync (Document document, Action<Content> callback) {
-            var httpClient = new HttpClient ();
-            var cancellationToken = new CancellationTokenSource ();
+            using var httpClient = new HttpClient ();
+            using var cancellationToken = new CancellationTokenSource ();
             // ResponseHeadersRead returns as soon as headers arrive, so the body is read
             // incrementally below instead of being buffered first.
-            var response = await httpClient.GetAsync (document.RemoteFile, HttpCompletionOption.ResponseHeadersRead, cancellationToken.Token);
+            using var response = await httpClient.GetAsync (document.RemoteFile, HttpCompletionOption.ResponseHeadersRead, cancellationToken.Token);
 
             // A non-success status throws before any callback runs.
             if (!response.IsSuccessStatusCode)
@@ -83,9 +83,9 @@ namespace xframe.Services {
         /// callers can tie progress to their own state.
         /// </summary>
         public static async Task DownloadAsync (Document document, Action<Content, object> callback, object parameter = null) {
-            var httpClient = new HttpClient ();
-            var cancellationToken = new CancellationTokenSource ();
-            var response = await httpClient.GetAsync (document.RemoteFile, HttpCompletionOption.ResponseHeadersRead, cancellationToken.Token);
+            using var httpClient = new HttpClient ();
+            using var cancellationToken = new CancellationTokenSource ();
+            using var response = await httpClient.GetAsync (document.RemoteFile, HttpCompletionOption.ResponseHeadersRead, cancellationToken.Token);
 
             if (!response.IsSuccessStatusCode)
                 throw new Exception (string.Format ("The request returned with HTTP status code {0}", response.StatusCode));

@@ -83,7 +83,7 @@ namespace xframe.ViewModel
                     t => Device.BeginInvokeOnMainThread(() =>
                     {
                         // An empty or failed reply changes nothing and sends no change notice.
-                        if (request.Result == null || request.Result.App == null || request.Result.App.Count == 0)
+                        if (request.Status != TaskStatus.RanToCompletion || request.Result == null || request.Result.App == null || request.Result.App.Count == 0)
                             return;
 
                         ApplyUpdates(request.Result);

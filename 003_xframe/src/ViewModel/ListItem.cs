@@ -54,9 +54,9 @@ namespace xframe.ViewModel
 						byte[] data = platformService.ReadAllBytes (Uri); 
 						_Stream = new System.IO.MemoryStream (data);
 
-						// The factory returns the same stream each time it is called, so a second
-						// read starts at the stream's current position.
-						return Xamarin.Forms.ImageSource.FromStream (() => { return _Stream; });
+						// The factory hands out a fresh stream over the data on each call, so the
+						// image can be loaded again.
+						return Xamarin.Forms.ImageSource.FromStream (() => { return new System.IO.MemoryStream (data); });
 					}
 
 					return null;
