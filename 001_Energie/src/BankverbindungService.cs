@@ -23,8 +23,8 @@ namespace Energie
             }
             try
             {
-                var erlaubteMarken = Credentials.Url + $"/bankverbindung/pruefeBankverbindung?iban={Uri.EscapeDataString(iban ?? string.Empty)}&bic={Uri.EscapeDataString(bic ?? string.Empty)}";
-                var client = CreateClient(Credentials, new Uri(erlaubteMarken));
+                var url = Credentials.Url + $"/bankverbindung/pruefeBankverbindung?iban={Uri.EscapeDataString(iban ?? string.Empty)}&bic={Uri.EscapeDataString(bic ?? string.Empty)}";
+                var client = CreateClient(Credentials, new Uri(url));
                 var request = CreateRequest(Method.GET);
                 var response = await client.Execute<PruefeBankverbindungDto>(request);
                 if (response.StatusCode == System.Net.HttpStatusCode.OK)
@@ -57,8 +57,8 @@ namespace Energie
             try
             {
                 var credentials = Credentials as EnergieCredentials;
-                var erlaubteMarken = credentials.Url + $"/bankverbindung/aktualisiereBankverbindung?versorgerId={Uri.EscapeDataString($"{credentials.VersorgerId}")}&username={Uri.EscapeDataString(credentials.UserAccount ?? string.Empty)}&passwort={Uri.EscapeDataString(credentials.UserPassword ?? string.Empty)}";
-                var client = CreateClient(Credentials, new Uri(erlaubteMarken));
+                var url = credentials.Url + $"/bankverbindung/aktualisiereBankverbindung?versorgerId={Uri.EscapeDataString($"{credentials.VersorgerId}")}&username={Uri.EscapeDataString(credentials.UserAccount ?? string.Empty)}&passwort={Uri.EscapeDataString(credentials.UserPassword ?? string.Empty)}";
+                var client = CreateClient(Credentials, new Uri(url));
                 var data = new BankverbindungDto
                 {
                     Bank = bankverbindung.Bank,

@@ -22,10 +22,10 @@ namespace Energie
             var credentials = App.Credentials;
             using (var svc = new AnschlussnutzerService(credentials))
             {
-                var dt = await svc.Dokumente(credentials.UserAccount);
-                if (dt != null)
+                var dokumente = await svc.Dokumente(credentials.UserAccount);
+                if (dokumente != null)
                 {
-                    Documents = new ObservableCollection<DokumentDto>(dt);
+                    Documents = new ObservableCollection<DokumentDto>(dokumente);
 
                     this.IsRefreshing = false;
 

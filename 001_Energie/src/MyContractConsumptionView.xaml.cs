@@ -176,8 +176,8 @@ namespace Energie {
 
                 plotModel.Axes.Add( new DateTimeAxis { Position = AxisPosition.Bottom, Minimum = DateTimeAxis.ToDouble( minDate ), Maximum = DateTimeAxis.ToDouble( maxDate ) } );
                 plotModel.Axes.Add( new LinearAxis { Position = AxisPosition.Left, AbsoluteMinimum = 0, Title = "Verbrauch in kWh" } );
-                var s1 = new OxyPlot.Series.LineSeries { ItemsSource = dataPoints };
-                plotModel.Series.Add (s1);
+                var lineSeries = new OxyPlot.Series.LineSeries { ItemsSource = dataPoints };
+                plotModel.Series.Add (lineSeries);
 
                 var plotView = new OxyPlot.Xamarin.Forms.PlotView() { WidthRequest = 300, HeightRequest = 300, BackgroundColor=Color.Transparent };
                 plotView.Model = plotModel;
@@ -211,7 +211,7 @@ namespace Energie {
 
                 // The WinPhone layout puts a transparent BoxView over each plot in the same cell,
                 // so touches land on the overlay rather than the chart.
-                Action act = () =>
+                Action addPlotsWithOverlay = () =>
                 {
                     var gridPlotView = new Grid();
 
@@ -228,7 +228,7 @@ namespace Energie {
                 };
 
                 // Other platforms make the plots themselves ignore input instead.
-                Action act2 = () => {
+                Action addPlots = () => {
                     plotView.InputTransparent = true;
                     plotColumnView.InputTransparent = true;
 
@@ -238,7 +238,7 @@ namespace Energie {
 
 
                 // Charts are added to the stack before the table, so they appear above it.
-                Device.OnPlatform<Action>( Android: act2, iOS:act2, WinPhone: act ).Invoke();
+                Device.OnPlatform<Action>( Android: addPlots, iOS:addPlots, WinPhone: addPlotsWithOverlay ).Invoke();
                 stack.Children.Add (grid);
                 this.scrollView.Content = stack;
             } catch (Exception) {

@@ -126,8 +126,8 @@ namespace Energie
                     _AnfangsStand = 0;
                     if (SelectedContract.Ablesungen != null && SelectedContract.Ablesungen.Any())
                     {
-                        AblesungsDto ablesung1 = SelectedContract.Ablesungen.OrderBy(a => a.ablesedatum).FirstOrDefault();
-                        double? ablesewert = ablesung1?.ablesewert;
+                        AblesungsDto ersteAblesung = SelectedContract.Ablesungen.OrderBy(a => a.ablesedatum).FirstOrDefault();
+                        double? ablesewert = ersteAblesung?.ablesewert;
                         if (ablesewert.HasValue)
                         {
                             _AnfangsStand = ablesewert.Value;
@@ -147,8 +147,8 @@ namespace Energie
                     _AnfangsTag = 0;
                     if (SelectedContract.Ablesungen != null && SelectedContract.Ablesungen.Any())
                     {
-                        AblesungsDto ablesung1 = SelectedContract.Ablesungen.OrderBy(a => a.ablesedatum).FirstOrDefault();
-                        long ? ablesedatum = ablesung1?.ablesedatum;
+                        AblesungsDto ersteAblesung = SelectedContract.Ablesungen.OrderBy(a => a.ablesedatum).FirstOrDefault();
+                        long ? ablesedatum = ersteAblesung?.ablesedatum;
                         if (ablesedatum.HasValue)
                         {
                             _AnfangsTag = ablesedatum.Value;

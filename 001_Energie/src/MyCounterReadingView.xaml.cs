@@ -140,10 +140,10 @@ namespace Energie
 				grid.Children.Add(divider, 0, 2);
 				Grid.SetColumnSpan(divider, 3);
 
-				var ablesungen = vertrag.Ablesungen.Count;
+				var anzahlAblesungen = vertrag.Ablesungen.Count;
 				// Readings start at row 3, below the title, column header and divider rows.
 				int index = 3;
-				for (int i=0; i<ablesungen; i++)
+				for (int i=0; i<anzahlAblesungen; i++)
 				{
 					grid.RowDefinitions.Add (new RowDefinition { Height = GridLength.Auto });
 					grid.RowDefinitions.Add (new RowDefinition { Height = GridLength.Auto });

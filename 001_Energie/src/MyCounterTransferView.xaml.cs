@@ -17,7 +17,7 @@ namespace Energie
                 );
         }
 
-        void OnDatePicked(Object sendre, EventArgs e)
+        void OnDatePicked(Object sender, EventArgs e)
         {
             datePicker.Focus();
         }

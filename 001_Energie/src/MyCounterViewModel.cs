@@ -23,7 +23,7 @@ namespace Energie
         VertragsDto _SelectedContract;
         List<ZaehlerDto> _Counter;
         bool _ZaehlwerkeVisible;
-        ImageSource _Image;
+        ImageSource _Meter;
         byte[] _PhotoBytes;
         long? _ImageCreationDate;
         string _CameraIcon;
@@ -113,10 +113,10 @@ namespace Energie
 
         public ImageSource Meter
         {
-            get { return _Image; }
+            get { return _Meter; }
             set
             {
-                _Image = value;
+                _Meter = value;
                 OnPropertyChanged("Meter");
             }
         }
@@ -336,8 +336,8 @@ namespace Energie
                     // sendet die Daten
                     if (plausibel)
                     {
-                        var ok1 = await SendData(ablesung);
-                        if (ok1)
+                        var dataSent = await SendData(ablesung);
+                        if (dataSent)
                         {
                             await notificator.Notify(ToastNotificationType.Success, App.Theme.AppTitle, "Wir haben Ihren Zählerstand empfangen.", TimeSpan.FromSeconds(2));
                         }
@@ -351,8 +351,8 @@ namespace Energie
                 }
                 else
                 {
-                    var ok1 = await SendData(ablesung);
-                    if (ok1)
+                    var dataSent = await SendData(ablesung);
+                    if (dataSent)
                     {
                         await notificator.Notify(ToastNotificationType.Success, App.Theme.AppTitle, "Wir haben Ihren Zählerstand empfangen.", TimeSpan.FromSeconds(2));
                         // Bild schicken

@@ -98,10 +98,10 @@ namespace Energie
                 var client = CreateClient (Credentials, new Uri(url));
                 var request = CreateRequest (Method.GET);
 
-                var zaehler = await client.Execute<List<VerbrauchDto>>(request);
+                var verbraeuche = await client.Execute<List<VerbrauchDto>>(request);
 
-                if(zaehler.StatusCode == HttpStatusCode.OK)
-                    return zaehler.Data;
+                if(verbraeuche.StatusCode == HttpStatusCode.OK)
+                    return verbraeuche.Data;
             }
             catch (Exception)
             {

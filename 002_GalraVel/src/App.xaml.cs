@@ -42,9 +42,9 @@ namespace GalraVel
                 RootViewModel.LoadModel ().ContinueWith (t => { }, TaskScheduler.FromCurrentSynchronizationContext ());
             }
             else {
-                var v = new MainView ();
-                v.BindingContext = RootViewModel = new MainViewModel ();
-                MainPage = v;
+                var mainView = new MainView ();
+                mainView.BindingContext = RootViewModel = new MainViewModel ();
+                MainPage = mainView;
             }
         }
 
