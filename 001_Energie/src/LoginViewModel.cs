@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using Energie.View;
 using Newtonsoft.Json;
 using Energie.Model;
-using System.Collections.Generic;
 
 namespace Energie
 {

@@ -9,7 +9,6 @@ using Xamarin.Forms;
 using Energie.View;
 using Energie.Model;
 using Newtonsoft.Json;
-using System.Collections.Generic;
 
 namespace Energie
 {

@@ -137,13 +137,13 @@ namespace Energie {
 
                     // Dates are Java-style millisecond ticks, and 86400000 is one day in
                     // milliseconds. Integer division truncates, so 2.9 days counts as 2.
-                    var days = (long?)( ( row.ablesedatum - lastDate ) / ( 86400000L ) );
+                    var days = ( row.ablesedatum - lastDate ) / 86400000L;
 
                     // Stays 0 when two readings fall on the same day, which avoids dividing by
                     // zero. The per-day line is only shown when days is positive.
                     double? usagePerDay = 0;
                     if (days != 0)
-                        usagePerDay = ( row.ablesewert - lastKwh ) / ( double? ) ( days );
+                        usagePerDay = ( row.ablesewert - lastKwh ) / days;
 
                     grid.Children.Add (new Label { Text = ablesedatum.ToString ("dd.MM.yyyy"), FontSize = Device.GetNamedSize (NamedSize.Small, typeof (Label)), Margin = new Thickness (0, 0, 10, 0) }, 0, gridRow);
                     // Rounds to two places first, then formats with culture group separators, e.g.

@@ -25,7 +25,6 @@ namespace Energie
 
         public MyContractViewModel()
         {
-            Contracts = new List<VertragsDto>();
             Contracts = StateObject.Instance.Vertraege;
             if (SelectedContract != null)
             {

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Energie.Extensions;
 using Energie.Model;
-using Newtonsoft.Json;
 using Plugin.Toasts;
 using Xamarin.Forms;
 using xframe;
@@ -214,14 +213,7 @@ namespace Energie
             using (var ablesungsService = new AblesungsService(App.Credentials))
             {
                 var fotoData = Convert.ToBase64String(_PhotoBytes);
-                var data = new
-                {
-                    zeit = _ImageCreationDate,
-                    foto = fotoData,
-                };
-                var jsonData = JsonConvert.SerializeObject(data);
-                var result = await ablesungsService.UebermittleBild(fotoData, _ImageCreationDate, vtgNr);
-                return result;
+                return await ablesungsService.UebermittleBild(fotoData, _ImageCreationDate, vtgNr);
             }
         }
 
@@ -232,11 +224,9 @@ namespace Energie
                 ablesung
             };
 
-            var jsonData = JsonConvert.SerializeObject(ablesungen);
             using (var ablesungsService = new AblesungsService(App.Credentials))
             {
-                var result = await ablesungsService.UebermittleAblesung(ablesungen);
-                return result;
+                return await ablesungsService.UebermittleAblesung(ablesungen);
             }
         }
 
@@ -247,7 +237,6 @@ namespace Energie
                 ablesung
             };
 
-            var jsonData = JsonConvert.SerializeObject(ablesungen);
             using (var ablesungsService = new AblesungsService(App.Credentials))
             {
                 var result = await ablesungsService.PlausibilisiereAblesung(ablesungen);

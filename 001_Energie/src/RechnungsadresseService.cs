@@ -17,7 +17,7 @@ namespace Energie
 
         }
 
-        public async Task<System.Collections.Generic.List<RechnungsadresseDto>> AktualisiereRechnungsadresse(RechnungsadresseDto data)
+        public async Task<List<RechnungsadresseDto>> AktualisiereRechnungsadresse(RechnungsadresseDto data)
         {
             if (IsInternetReachable == false)
             {
