@@ -23,8 +23,7 @@ namespace xframe
 
 		public string Translate(string key)
 		{
-			Helper h = new Helper();
-			return h.Translate (key);
+			return new Helper().Translate (key);
 		}
 
 		public string AssetFolder{
@@ -254,19 +253,19 @@ namespace xframe
 
 		public bool TableExists<T> () where T: class
 		{
-			var tableName = typeof(T);
-			var count = "SELECT count(*) FROM sqlite_master WHERE type='table' AND tbl_name=?";
-			var ce = Connection.CreateCommand (count, tableName.Name);
+			var tableType = typeof(T);
+			var query = "SELECT count(*) FROM sqlite_master WHERE type='table' AND tbl_name=?";
+			var command = Connection.CreateCommand (query, tableType.Name);
 			// The count comes back as text and is compared against "0".
-			var tableCount = ce.ExecuteScalar<string> ();
+			var tableCount = command.ExecuteScalar<string> ();
 			return tableCount != "0";
 		}
 
 		public async void CreateTableIfNotExist<T> () where T: class
 		{
-			var tableName = typeof(T);
+			var tableType = typeof(T);
 			if (!this.TableExists<T> ()) {
-				this.Connection.CreateTable (tableName, CreateFlags.None);
+				this.Connection.CreateTable (tableType, CreateFlags.None);
 			}
 		}
 
@@ -275,9 +274,9 @@ namespace xframe
 			this.Config = XDocument.Parse ("<?xml version=\"1.0\" encoding=\"UTF-8\" ?><config/>");
 			if (this.SpecificAssembly != null) {
 				// The resource name depends on the namespace of the runtime subclass, not on XApp.
-				var fairsStream = this.SpecificAssembly.GetManifestResourceStream (this.GetType ().Namespace + ".Config.xml");
-				if (fairsStream != null) {
-					using (var reader = new StreamReader (fairsStream)) {
+				var configStream = this.SpecificAssembly.GetManifestResourceStream (this.GetType ().Namespace + ".Config.xml");
+				if (configStream != null) {
+					using (var reader = new StreamReader (configStream)) {
 						this.Config = XDocument.Parse (reader.ReadToEnd ());
 					}
 				}

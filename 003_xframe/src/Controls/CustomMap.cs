@@ -52,9 +52,9 @@ namespace xframe.Controls
 
             // The span in degrees halves with each zoom step and is used for both latitude and
             // longitude. Zoom 15 gives 360/32768 ≈ 0.011 and zoom 0 gives 360.
-            var ls = 360 / Math.Pow (2, zoom);
+            var span = 360 / Math.Pow (2, zoom);
 
-            MoveToRegion (new MapSpan (new Position (lat, lon), ls, ls));
+            MoveToRegion (new MapSpan (new Position (lat, lon), span, span));
         }
     }
 }

@@ -31,10 +31,10 @@ namespace xframe.Services {
         /// </summary>
         public static async Task DownloadAsync (Document document, Action<Content> callback) {
             using var httpClient = new HttpClient ();
-            using var cancellationToken = new CancellationTokenSource ();
+            using var cancellationSource = new CancellationTokenSource ();
             // ResponseHeadersRead returns as soon as headers arrive, so the body is read
             // incrementally below instead of being buffered first.
-            using var response = await httpClient.GetAsync (document.RemoteFile, HttpCompletionOption.ResponseHeadersRead, cancellationToken.Token);
+            using var response = await httpClient.GetAsync (document.RemoteFile, HttpCompletionOption.ResponseHeadersRead, cancellationSource.Token);
 
             // A non-success status throws before any callback runs.
             if (!response.IsSuccessStatusCode)
@@ -50,7 +50,7 @@ namespace xframe.Services {
                 var memoryStream = new MemoryStream ();
 
                 do {
-                    cancellationToken.Token.ThrowIfCancellationRequested ();
+                    cancellationSource.Token.ThrowIfCancellationRequested ();
 
                     // The snapshot is built before ReadAsync, so its Read and TotalRead trail the
                     // chunk just read by one step.
@@ -61,7 +61,7 @@ namespace xframe.Services {
                         TotalRead = totalRead
                     };
 
-                    read = await stream.ReadAsync (buffer, 0, buffer.Length, cancellationToken.Token);
+                    read = await stream.ReadAsync (buffer, 0, buffer.Length, cancellationSource.Token);
                     totalRead += read;
 
                     if (read == 0) {
@@ -84,8 +84,8 @@ namespace xframe.Services {
         /// </summary>
         public static async Task DownloadAsync (Document document, Action<Content, object> callback, object parameter = null) {
             using var httpClient = new HttpClient ();
-            using var cancellationToken = new CancellationTokenSource ();
-            using var response = await httpClient.GetAsync (document.RemoteFile, HttpCompletionOption.ResponseHeadersRead, cancellationToken.Token);
+            using var cancellationSource = new CancellationTokenSource ();
+            using var response = await httpClient.GetAsync (document.RemoteFile, HttpCompletionOption.ResponseHeadersRead, cancellationSource.Token);
 
             if (!response.IsSuccessStatusCode)
                 throw new Exception (string.Format ("The request returned with HTTP status code {0}", response.StatusCode));
@@ -100,7 +100,7 @@ namespace xframe.Services {
                 var memoryStream = new MemoryStream ();
 
                 do {
-                    cancellationToken.Token.ThrowIfCancellationRequested ();
+                    cancellationSource.Token.ThrowIfCancellationRequested ();
 
                     var content = new Content {
                         Document = document,
@@ -109,7 +109,7 @@ namespace xframe.Services {
                         TotalRead = totalRead
                     };
 
-                    read = await stream.ReadAsync (buffer, 0, buffer.Length, cancellationToken.Token);
+                    read = await stream.ReadAsync (buffer, 0, buffer.Length, cancellationSource.Token);
                     totalRead += read;
 
                     if (read == 0) {

@@ -17,10 +17,8 @@ namespace xframe.Services {
                 return null;
             }
 
-            var dtoNews = await Helper.RequestData <DtoNews> (
+            return await Helper.RequestData <DtoNews> (
                               string.Format ("https://www.app-backend.example/api/xframe/news/{0}/{1}/{2}", (int) App.Id, idFair, lastKnownVersion), Method.GET, null);
-
-            return dtoNews;
         }
     }
 }

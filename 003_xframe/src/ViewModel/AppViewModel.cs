@@ -78,7 +78,7 @@ namespace xframe.ViewModel
         {
             using (var svc = new AppService())
             {
-                Task < DtoApp > request = svc.RequestData(lastKnownVersion);
+                Task<DtoApp> request = svc.RequestData(lastKnownVersion);
                 request.ContinueWith(
                     t => Device.BeginInvokeOnMainThread(() =>
                     {
@@ -107,11 +107,11 @@ namespace xframe.ViewModel
                 var title = string.Empty;
                 // Only the first video is kept. Without any videos, the stored record gets empty
                 // strings for the video fields.
-                var list = dto.Videos;
-                if (list != null && list.Count > 0)
+                var videos = dto.Videos;
+                if (videos != null && videos.Count > 0)
                 {
-                    url = list.First().Url;
-                    title = list.First().Title;
+                    url = videos.First().Url;
+                    title = videos.First().Title;
                 }
                 // Only the first app record is stored. A null App list throws here and the catch
                 // swallows it.

@@ -35,7 +35,7 @@ namespace xframe.ViewModel
 					// Init REST client 
 					var client = new RestClient (url);
 					var request = new RestRequest (Method.POST);
-					var response = await client.Execute<object> (request);
+					await client.Execute<object> (request);
 
 				} catch(Exception ex1)
 				{				
@@ -64,9 +64,7 @@ namespace xframe.ViewModel
 					{ "appversion", platformService.AppVersion }
 				}; 
 
-				var dto = await Helper.RequestData<DtoExhibitors> (url, RestSharp.Portable.Method.POST, parameters);
-
-				return dto;
+				return await Helper.RequestData<DtoExhibitors> (url, RestSharp.Portable.Method.POST, parameters);
 			} catch(Exception exc)
 			{
 				

@@ -227,8 +227,8 @@ namespace xframe.ViewModel
 							{
 								foreach (var wp in r.Waypoints)
 								{
-									var wd = new Waypoint{ Name = wp.Name, Description = wp.Description, Type = wp.Type, IdRoute = r.Id, Latitude = wp.Latitude, Longitude = wp.Longitude };
-									App.Connection.Insert (wd);
+									var waypoint = new Waypoint{ Name = wp.Name, Description = wp.Description, Type = wp.Type, IdRoute = r.Id, Latitude = wp.Latitude, Longitude = wp.Longitude };
+									App.Connection.Insert (waypoint);
 
 								}
 							}
@@ -288,7 +288,7 @@ namespace xframe.ViewModel
 			}
 		}
 
-		#region IViewModel implementatioe
+		#region IViewModel implementation
 
 		/// <summary>
 		/// Awaits a full sync when this fair has no local version, then shows cached data. Version
@@ -376,7 +376,7 @@ namespace xframe.ViewModel
 					// rows.
 					o.Contacts.AddRange (contactQuery);
 
-					var exCats = App.Connection.Table <ExhibitorCategory> ().Where (o1 => o1.ExhibitorId == o.Id).Select (o1 => o1.CategoryId).ToList ();
+					var exCats = App.Connection.Table <ExhibitorCategory> ().Where (link => link.ExhibitorId == o.Id).Select (link => link.CategoryId).ToList ();
 					foreach (var catId in exCats)
 					{
 						o.CategoryIds.Add (catId);

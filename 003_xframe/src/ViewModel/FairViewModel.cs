@@ -211,7 +211,7 @@ namespace xframe.ViewModel
 		#endregion
 
 
-		#region Command behavious 
+		#region Command behaviour 
 
 		protected override void OnItemSelected (object parameter)
 		{
@@ -317,11 +317,11 @@ namespace xframe.ViewModel
 			Items = new ObservableCollection<Fair> ();
 			foreach (var fair in dbFairs)
 			{
-				var i = App.Connection.Table<FairsContactsInfo> ().Where (f => f.IdFair == fair.Id);
-				fair.Contacts = new List<FairsContactsInfo> (i);
+				var contacts = App.Connection.Table<FairsContactsInfo> ().Where (f => f.IdFair == fair.Id);
+				fair.Contacts = new List<FairsContactsInfo> (contacts);
 
-				var j = App.Connection.Table<FairsNews> ().Where (f => f.IdFair == fair.Id);
-				fair.News = new List<FairsNews> (j);
+				var news = App.Connection.Table<FairsNews> ().Where (f => f.IdFair == fair.Id);
+				fair.News = new List<FairsNews> (news);
 
 				this.Items.Add (fair);
 			}

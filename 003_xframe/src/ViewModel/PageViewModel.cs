@@ -157,8 +157,7 @@ namespace xframe.ViewModel
         /// </summary>
         protected string Translate(string key)
         {
-            var helper = new Helper();
-            return helper.Translate(key);
+            return new Helper().Translate(key);
         }
 
         /// <summary>
