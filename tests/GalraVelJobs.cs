@@ -31,7 +31,7 @@ namespace Tests
 	public class GalraVelJobs
 	{
 		[Fact]
-		public void G01_FirstStartShowsLoginWithConfigAndAppRecord ()
+		public void FirstStartShowsLoginWithConfigAndAppRecord ()
 		{
 			Backend.Restart ();
 			using var phone = Gv.NewPhone ();
@@ -44,7 +44,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void G02_LoginReachesMainPage ()
+		public void LoginReachesMainPage ()
 		{
 			using var phone = Gv.NewPhone ();
 			Backend.Restart ();
@@ -57,7 +57,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void G03_FirstLoginChangesPassword ()
+		public void FirstLoginChangesPassword ()
 		{
 			using var phone = Gv.NewPhone ();
 			Assert.Contains ("bitte ändern Sie Ihr Passwort", phone.Login ("100001", "start123", save: true));
@@ -69,7 +69,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void G04_MenuOpensEachPage ()
+		public void MenuOpensEachPage ()
 		{
 			using var phone = Gv.NewPhone ();
 			phone.Login ();
@@ -83,7 +83,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void G05_ChangedAddressShownAfterRestart ()
+		public void ChangedAddressShownAfterRestart ()
 		{
 			using var phone = Gv.NewPhone ();
 			phone.Login (save: true);
@@ -96,7 +96,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void G06_ContactFieldSavedOnItsOwn ()
+		public void ContactFieldSavedOnItsOwn ()
 		{
 			using var phone = Gv.NewPhone ();
 			phone.Login (save: true);
@@ -110,7 +110,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void G07_BankAccountSaved ()
+		public void BankAccountSaved ()
 		{
 			using var phone = Gv.NewPhone ();
 			phone.Login ();
@@ -123,7 +123,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void G08_ContractDataAndPick ()
+		public void ContractDataAndPick ()
 		{
 			using var phone = Gv.NewPhone ();
 			phone.Login ();
@@ -135,7 +135,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void G09_ContractStatusSteps ()
+		public void ContractStatusSteps ()
 		{
 			using var phone = Gv.NewPhone ();
 			phone.Login ();
@@ -148,7 +148,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void G10_ConsumptionTableAndCharts ()
+		public void ConsumptionTableAndCharts ()
 		{
 			using var phone = Gv.NewPhone ();
 			phone.Login ();
@@ -165,7 +165,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void G11_MeterDataAndPick ()
+		public void MeterDataAndPick ()
 		{
 			using var phone = Gv.NewPhone ();
 			phone.Login ();
@@ -175,7 +175,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void G12_ReadingsTable ()
+		public void ReadingsTable ()
 		{
 			using var phone = Gv.NewPhone ();
 			phone.Login ();
@@ -186,7 +186,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void G13_ImplausibleReadingSentWithPhoto ()
+		public void ImplausibleReadingSentWithPhoto ()
 		{
 			using var phone = Gv.NewPhone ();
 			phone.Login ();
@@ -205,7 +205,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void G14_DocumentOpensPdf ()
+		public void DocumentOpensPdf ()
 		{
 			using var phone = Gv.NewPhone ();
 			phone.Login ();
@@ -215,7 +215,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void G15_ContactRequestSent ()
+		public void ContactRequestSent ()
 		{
 			using var phone = Gv.NewPhone ();
 			phone.Login ();
@@ -229,7 +229,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void G16_RefreshListsSentReading ()
+		public void RefreshListsSentReading ()
 		{
 			using var phone = Gv.NewPhone ();
 			phone.Login ();
@@ -244,7 +244,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void G17_LogoutClearsStoredData ()
+		public void LogoutClearsStoredData ()
 		{
 			using var phone = Gv.NewPhone ();
 			phone.Login (save: true);
@@ -257,7 +257,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void G18_SleepAndResumeSyncAppRecord ()
+		public void SleepAndResumeSyncAppRecord ()
 		{
 			Backend.Restart ();
 			using var phone = Gv.NewPhone ();

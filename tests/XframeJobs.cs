@@ -55,7 +55,7 @@ namespace Tests
 	public class XframeJobs
 	{
 		[Fact]
-		public void X01_SettingsStoreKeepsValuesAcrossStarts ()
+		public void SettingsStoreKeepsValuesAcrossStarts ()
 		{
 			using var f = new FairPhone ();
 			f.Phone.OnMain (() => f.App.SaveKeyValuePair ("LetzteMesse", "1"));
@@ -73,7 +73,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void X02_AppRecordSyncFillsItemAndIsKept ()
+		public void AppRecordSyncFillsItemAndIsKept ()
 		{
 			using var f = new FairPhone ();
 			Assert.Contains ($"POST https://backend.example/api/xframe/app/1/{f.App.DeviceId}/0 -> OK", f.Requests ());
@@ -87,7 +87,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void X03_FairsWithContactsAndNews ()
+		public void FairsWithContactsAndNews ()
 		{
 			using var f = new FairPhone ();
 			var fair = Assert.Single (f.App.Fairs.Items);
@@ -105,7 +105,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void X04_ExhibitorsCategoriesAndRoutes ()
+		public void ExhibitorsCategoriesAndRoutes ()
 		{
 			using var f = new FairPhone ();
 			var ex = f.Exhibitors ();
@@ -118,7 +118,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void X05_EventsOfTheFairByStart ()
+		public void EventsOfTheFairByStart ()
 		{
 			using var f = new FairPhone ();
 			var events = new EventViewModel { SelectedFair = f.Fair };
@@ -128,7 +128,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void X06_RatingStoredAndPosted ()
+		public void RatingStoredAndPosted ()
 		{
 			using var f = new FairPhone ();
 			var rated = f.Exhibitors ().Exhibitors [0];
@@ -139,7 +139,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void X07_CarFinderTogglesAndIsRestored ()
+		public void CarFinderTogglesAndIsRestored ()
 		{
 			using var f = new FairPhone ();
 			f.Phone.OnMain (() => {
@@ -158,7 +158,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void X08_PushRegistration ()
+		public void PushRegistration ()
 		{
 			using var f = new FairPhone ();
 			f.Requests ();
@@ -170,7 +170,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void X09_PlanDownloadsWithBothOverloads ()
+		public void PlanDownloadsWithBothOverloads ()
 		{
 			using var f = new FairPhone ();
 			var platform = DependencyService.Get<IPlatformService> ();
@@ -184,7 +184,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void X10_PositionUpdates ()
+		public void PositionUpdates ()
 		{
 			using var f = new FairPhone ();
 			var heard = new List<double> ();
@@ -206,7 +206,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void X11_PagesThroughNavigationFrameAndFairModels ()
+		public void PagesThroughNavigationFrameAndFairModels ()
 		{
 			using var f = new FairPhone ();
 			Assert.Contains ("Energiemesse Köln 2037 | 13. - 15. April 2037", f.Phone.Settle ());
