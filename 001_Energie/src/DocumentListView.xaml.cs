@@ -82,7 +82,7 @@ namespace Energie
                 await Xamarin.Forms.DependencyService.Get<xframe.IPlatformService>().OpenPDF(vm.Document.LocalFile);
             };
 
-            // dein Öffne die Seite auf der jeweiligen Plattform
+            // Öffne die Seite auf der jeweiligen Plattform
             Device.OnPlatform(openAction, openAction, openPdfAction)();
         }
     }

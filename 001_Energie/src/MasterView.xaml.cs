@@ -6,7 +6,7 @@ namespace Energie
     using xframe.View;
 
     /// <summary>
-    /// Die Maste-Page der einzelnen Detail-Views
+    /// Die Master-Page der einzelnen Detail-Views
     /// </summary>
     public partial class MasterView
     {

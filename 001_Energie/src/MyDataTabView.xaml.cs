@@ -5,19 +5,19 @@ namespace Energie
 {
 	/// <summary>
 	/// Zeigt neben persönlichen Daten des Vereinsmitglieds auch dessen
-	/// Adresse, Kontakidaten und Bankdaten an.
+	/// Adresse, Kontaktdaten und Bankdaten an.
 	/// </summary>
 	public partial class MyDataTabView : TabbedPage
 	{
 		/// <summary>
 		/// Zeigt neben persönlichen Daten des Vereinsmitglieds auch dessen
-		/// Adresse, Kontakidaten und Bankdaten an.
+		/// Adresse, Kontaktdaten und Bankdaten an.
 		/// </summary>
 		public MyDataTabView ()
 		{
 			InitializeComponent ();
 
-			// dispaly tab page for my address
+			// display tab page for my address
 			Children.Add (new MyDataAddressView { Title = "Rechnungsadresse", BindingContext = ViewModel});
 
 			// display tab page for my contact information
